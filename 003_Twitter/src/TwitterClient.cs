@@ -1,0 +1,143 @@
+using System;
+using System.Net;
+using System.Text;
+
+namespace Twitter
+{
+    public class TwitterClient
+    {
+        private string Acount_;
+        private string Password_;
+
+        public string Acount
+        {
+            get { return Acount_; }
+            private set { Acount_ = value; }
+        }
+
+
+        public string Password {
+            get { return Password_; }
+            private set { Password_ = value;}
+        }
+
+        public string ClientName
+        {
+
+            get { return ClientName_; }
+            private set { ClientName_ = value; }
+        }
+        private String ClientName_ = "";
+
+        public TwitterClient(string acount, string password)
+        {
+            this.Acount = acount;
+            this.Password = password;
+        }
+
+
+
+        public TwitterClient(string acount, string password, string clientName) : this(acount, password)
+        {
+            this.ClientName = clientName;
+        }
+
+        public bool CanConnect()
+        {
+            string url = "https://twitter.com/account/rate_limit_status.xml";
+            WebRequest obj = CreateWebRequest(url);
+            obj.Method = "GET";
+            try
+            {
+                HttpWebResponse objResp = (HttpWebResponse)obj.GetResponse();
+
+                HttpStatusCode status = objResp.StatusCode;
+                objResp.Close();
+                return HttpStatusCode.OK == status;
+            }
+            catch
+            {
+                return false;   // API呼び出しエラー
+            }
+        }
+
+        /// <summary>
+        /// Twitterステータス更新
+        /// </summary>
+        /// <param name="status"></param>
+        /// <returns></returns>
+        public bool UpdateStatus(string status)
+        {
+            byte[] param = CreatePostValue(status);
+
+            string url = "https://twitter.com/statuses/update.xml";
+            WebRequest obj = CreateWebRequest(url);
+            obj.Method = "POST";
+            obj.ContentLength = param.Length;
+
+            // POSTデータ書き込み
+            try
+            {
+                using (System.IO.Stream reqStream = obj.GetRequestStream())
+                {
+                    reqStream.Write(param, 0, param.Length);
+                }
+            }
+            catch (Exception e)
+            {
+                System.Console.Write(e.Message);
+                return false;   // リクエストストリーム 書き込みエラー
+            }
+
+            // responseの解析
+            HttpWebResponse objResp = null;
+            try
+            {
+                objResp = (HttpWebResponse)obj.GetResponse();
+                return HttpStatusCode.OK == objResp.StatusCode;
+            }
+            catch (WebException e)
+            {
+                System.Console.Write(e.Message);
+                return false;   // レスポンス取得時のエラー
+            }
+            catch (Exception e)
+            {
+                System.Console.Write(e.Message);
+                return false;
+            }
+            finally
+            {
+                if (objResp != null)
+                {
+                    objResp.Close();
+                }
+            }
+        }
+
+
+        private WebRequest CreateWebRequest(string uri)
+        {
+            WebRequest obj = WebRequest.Create(uri);
+
+            obj.ContentType = "application/x-www-form-urlencoded";
+            obj.Headers.Add(CreateAuthString());
+            obj.Timeout = 1000 * 10;
+            ServicePointManager.Expect100Continue = false;
+
+            return obj;
+        }
+
+        private string CreateAuthString()
+        {
+            string authStr = "Authorization: Basic " + Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes(this.Acount + ":" + this.Password));
+            return authStr;
+        }
+
+        private byte[] CreatePostValue(string status)
+        {
+            byte[] encode = System.Text.Encoding.ASCII.GetBytes("status=" + Uri.EscapeDataString(status));
+            return encode;
+        }
+    }
+}
