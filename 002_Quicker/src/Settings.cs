@@ -91,7 +91,7 @@ namespace Quicker
 
         public Settings(string systemName)
         {
-            this.RootPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\" + systemName;
+            this.RootPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), systemName);
             if (!Directory.Exists(this.RootPath))
             {
                 Directory.CreateDirectory(this.RootPath);
@@ -105,7 +105,7 @@ namespace Quicker
         }
         public void saveConfig()
         {
-            var x = new XmlTextWriter(this.RootPath + @"\" + this.ConfigFile, System.Text.Encoding.UTF8);
+            var x = new XmlTextWriter(Path.Combine(this.RootPath, this.ConfigFile), System.Text.Encoding.UTF8);
             x.Formatting = Formatting.Indented;
 
             x.WriteStartDocument(true);
@@ -125,7 +125,7 @@ namespace Quicker
         public void saveAcount()
         {
             this.HashKey = this.Acount;
-            var x = new XmlTextWriter(this.RootPath + @"\" + this.AcountFile, System.Text.Encoding.UTF8);
+            var x = new XmlTextWriter(Path.Combine(this.RootPath, this.AcountFile), System.Text.Encoding.UTF8);
             x.Formatting = Formatting.Indented;
 
             x.WriteStartDocument(true);
@@ -148,7 +148,7 @@ namespace Quicker
         }
         public void loadConfig()
         {
-            if (!File.Exists(this.RootPath + @"\" + this.ConfigFile))
+            if (!File.Exists(Path.Combine(this.RootPath, this.ConfigFile)))
             {
                 this.Key = "Q";
                 this.Shift = true;
@@ -158,7 +158,7 @@ namespace Quicker
             }
             else
             {
-                var x = new XmlTextReader(this.RootPath + @"\" + this.ConfigFile);
+                var x = new XmlTextReader(Path.Combine(this.RootPath, this.ConfigFile));
                 x.XmlResolver = null;
 
                 string strKey = "";
@@ -226,11 +226,11 @@ namespace Quicker
         }
         public void loadAcount()
         {
-            if (!File.Exists(this.RootPath + @"\" + this.AcountFile))
+            if (!File.Exists(Path.Combine(this.RootPath, this.AcountFile)))
             {
                 return;
             }
-            var x = new XmlTextReader(this.RootPath + @"\" + this.AcountFile);
+            var x = new XmlTextReader(Path.Combine(this.RootPath, this.AcountFile));
             x.XmlResolver = null;
 
             string strKey = "";

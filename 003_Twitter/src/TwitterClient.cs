@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Net;
 using System.Text;
 
@@ -29,6 +30,14 @@ namespace Twitter
         }
         private String ClientName_ = "";
 
+        /// <summary>
+        /// APIのURL(appSettingsのTwitterApi、なければhttps://twitter.com/)
+        /// </summary>
+        private static string ApiRoot
+        {
+            get { return ConfigurationManager.AppSettings["TwitterApi"] ?? "https://twitter.com/"; }
+        }
+
         public TwitterClient(string acount, string password)
         {
             this.Acount = acount;
@@ -44,7 +53,7 @@ namespace Twitter
 
         public bool CanConnect()
         {
-            string url = "https://twitter.com/account/rate_limit_status.xml";
+            string url = TwitterClient.ApiRoot + "account/rate_limit_status.xml";
             WebRequest obj = CreateWebRequest(url);
             obj.Method = "GET";
             try
@@ -70,7 +79,7 @@ namespace Twitter
         {
             byte[] param = CreatePostValue(status);
 
-            string url = "https://twitter.com/statuses/update.xml";
+            string url = TwitterClient.ApiRoot + "statuses/update.xml";
             WebRequest obj = CreateWebRequest(url);
             obj.Method = "POST";
             obj.ContentLength = param.Length;
