@@ -53,7 +53,8 @@ namespace Tests
             string xml = File.ReadAllText(path);
             int i = xml.IndexOf("<Password>") + 20;
             File.WriteAllText(path, xml.Substring(0, i) + (xml[i] == 'A' ? 'B' : 'A') + xml.Substring(i + 1));
-            Assert.Equal(new object[] { "quicker", "" }, new[] { Load(s)[5], Load(s)[6] });
+            object[] loaded = Load(s);
+            Assert.Equal(new object[] { "quicker", "" }, new[] { loaded[5], loaded[6] });
         }
     }
 }
