@@ -13,7 +13,7 @@ namespace Quicker
         {
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
-            var f = new FormMain();
+            new FormMain();
             Application.Run();
         }
     }
