@@ -54,14 +54,14 @@ namespace Twitter
         public bool CanConnect()
         {
             string url = TwitterClient.ApiRoot + "account/rate_limit_status.xml";
-            WebRequest obj = CreateWebRequest(url);
-            obj.Method = "GET";
+            WebRequest request = CreateWebRequest(url);
+            request.Method = "GET";
             try
             {
-                HttpWebResponse objResp = (HttpWebResponse)obj.GetResponse();
+                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
 
-                HttpStatusCode status = objResp.StatusCode;
-                objResp.Close();
+                HttpStatusCode status = response.StatusCode;
+                response.Close();
                 return HttpStatusCode.OK == status;
             }
             catch
@@ -80,14 +80,14 @@ namespace Twitter
             byte[] param = CreatePostValue(status);
 
             string url = TwitterClient.ApiRoot + "statuses/update.xml";
-            WebRequest obj = CreateWebRequest(url);
-            obj.Method = "POST";
-            obj.ContentLength = param.Length;
+            WebRequest request = CreateWebRequest(url);
+            request.Method = "POST";
+            request.ContentLength = param.Length;
 
             // POSTデータ書き込み
             try
             {
-                using (System.IO.Stream reqStream = obj.GetRequestStream())
+                using (System.IO.Stream reqStream = request.GetRequestStream())
                 {
                     reqStream.Write(param, 0, param.Length);
                 }
@@ -99,11 +99,11 @@ namespace Twitter
             }
 
             // responseの解析
-            HttpWebResponse objResp = null;
+            HttpWebResponse response = null;
             try
             {
-                objResp = (HttpWebResponse)obj.GetResponse();
-                return HttpStatusCode.OK == objResp.StatusCode;
+                response = (HttpWebResponse)request.GetResponse();
+                return HttpStatusCode.OK == response.StatusCode;
             }
             catch (WebException e)
             {
@@ -117,9 +117,9 @@ namespace Twitter
             }
             finally
             {
-                if (objResp != null)
+                if (response != null)
                 {
-                    objResp.Close();
+                    response.Close();
                 }
             }
         }
@@ -127,26 +127,24 @@ namespace Twitter
 
         private WebRequest CreateWebRequest(string uri)
         {
-            WebRequest obj = WebRequest.Create(uri);
+            WebRequest request = WebRequest.Create(uri);
 
-            obj.ContentType = "application/x-www-form-urlencoded";
-            obj.Headers.Add(CreateAuthString());
-            obj.Timeout = 1000 * 10;
+            request.ContentType = "application/x-www-form-urlencoded";
+            request.Headers.Add(CreateAuthString());
+            request.Timeout = 1000 * 10;
             ServicePointManager.Expect100Continue = false;
 
-            return obj;
+            return request;
         }
 
         private string CreateAuthString()
         {
-            string authStr = "Authorization: Basic " + Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes(this.Acount + ":" + this.Password));
-            return authStr;
+            return "Authorization: Basic " + Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes(this.Acount + ":" + this.Password));
         }
 
         private byte[] CreatePostValue(string status)
         {
-            byte[] encode = System.Text.Encoding.ASCII.GetBytes("status=" + Uri.EscapeDataString(status));
-            return encode;
+            return System.Text.Encoding.ASCII.GetBytes("status=" + Uri.EscapeDataString(status));
         }
     }
 }
