@@ -74,12 +74,12 @@ namespace Quicker
             set{
                 var byteArray = System.Text.Encoding.ASCII.GetBytes(value);
 
-                var stream = new MD5CryptoServiceProvider().ComputeHash(byteArray);
+                var hash = new MD5CryptoServiceProvider().ComputeHash(byteArray);
                 int i;
-                StringBuilder sb = new StringBuilder(stream.Length);
-                for (i = 0; i < stream.Length; i++)
+                StringBuilder sb = new StringBuilder(hash.Length);
+                for (i = 0; i < hash.Length; i++)
                 {
-                    sb.Append(stream[i].ToString("X2"));
+                    sb.Append(hash[i].ToString("X2"));
                 }
                 HashKey_ = sb.ToString();
                 }
@@ -233,7 +233,7 @@ namespace Quicker
             var x = new XmlTextReader(Path.Combine(this.RootPath, this.AcountFile));
             x.XmlResolver = null;
 
-            string strKey = "";
+            string strAcount = "";
             string strPassword = "";
 
             bool IsTarget = false;
@@ -251,8 +251,8 @@ namespace Quicker
                     {
                         if (x.LocalName.Equals(Settings.ElemAcount))
                         {
-                            strKey = x.ReadString();
-                            HashKey = strKey;
+                            strAcount = x.ReadString();
+                            HashKey = strAcount;
                             continue;
                         }
                         if (x.LocalName.Equals(Settings.ElemPassword))
@@ -267,7 +267,7 @@ namespace Quicker
                 {
                     if (x.LocalName.Equals(Settings.ElemAcountRoot))
                     {
-                        this.Acount = strKey;
+                        this.Acount = strAcount;
                         this.Password = strPassword;
                         IsTarget = false;
                         break;
